@@ -503,7 +503,8 @@ namespace WindowsFormsApplication1
 
             r1290Flash r1290flash = new r1290Flash(monitor);
 
-            // Replaced by a ramBufferSize array whenever a marker line switches chip.
+            // Sized for the MT25QL01G after its init below, and replaced by a ramBufferSize array
+            // whenever a marker line switches chip.
             byte[] buffer = new Byte[0];            // to prevent VS2008 error
 
             uint flashOffset;
@@ -513,6 +514,7 @@ namespace WindowsFormsApplication1
             // MT25QL01G is erased first, up to 33554432 bytes, in steps of whatever size
             // bufferErase reports.
             r1290flash.mt25ql01gInit();
+            buffer = new byte[r1290flash.ramBufferSize];
             for (flashOffset = 0; flashOffset < 33554432; flashOffset += (uint)i)
             {
                 Application.DoEvents();
