@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using WindowsFormsApplication1;
+using Xunit;
+
+// Runs Upgrade Firmware against the board's stand-in (stubs/board.py); needs LD_PRELOAD of
+// stubs/ptyioctl.so, as the README's test command sets it.
+public class UpgradeTests
+{
+    static IEnumerable<string> Part(string chip, int offset, byte[] data)
+    {
+        yield return "@ " + chip + " " + offset.ToString("X");
+        for (int i = 0; i < data.Length; i += 16)
+            yield return string.Join(" ", data.Skip(i).Take(16).Select(b => b.ToString("X2")));
+    }
+
+    static void AssertFlash(string file, int size, int offset, byte[] data)
+    {
+        byte[] expected = Enumerable.Repeat((byte)0xFF, size).ToArray();
+        data.CopyTo(expected, offset);
+        Assert.True(expected.SequenceEqual(File.ReadAllBytes(file)), file);
+    }
+
+    [Fact]
+    public void UpgradeWritesEveryImageByteAtItsMarkerOffset()
+    {
+        var random = new Random(1);
+        byte[] at45 = new byte[7000], mt25 = new byte[300];
+        random.NextBytes(at45);
+        random.NextBytes(mt25);
+        string stubs = AppDomain.CurrentDomain.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(stubs, "stubs")))
+            stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
+        stubs = Path.Combine(stubs, "stubs");
+        string oldDirectory = Directory.GetCurrentDirectory();
+
+        // An AT45DB641E part longer than one RAM buffer, then an image that starts with MT25QL01G.
+        foreach (bool withAt45 in new[] { true, false })
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            File.WriteAllBytes(Path.Combine(dir, "MT25QL01G.bin"), new byte[0x2000000]);
+            string image = Path.Combine(dir, "image.txt");
+            File.WriteAllLines(image, (withAt45 ? Part("AT45DB641E", 0x1234, at45) : new string[0])
+                .Concat(Part("MT25QL01G", 0x20000, mt25)));
+            string port = Path.Combine(dir, "ttyBOARD");
+            Process board = Process.Start(new ProcessStartInfo("python3", "board.py " + port + " " + dir)
+                { WorkingDirectory = stubs, UseShellExecute = false });
+            try
+            {
+                for (int wait = 0; !File.Exists(port) && wait < 100; wait++)
+                    Thread.Sleep(50);
+                Directory.SetCurrentDirectory(stubs);
+                using (var form = new Form2())
+                {
+                    form.Show();
+                    typeof(Form2).GetField("binaryFilePath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, image);
+                    FormsTests.Field<ComboBox>(form, "USBSerialPortsCB").Text = port;
+                    FormsTests.Field<Button>(form, "upgradeBt").PerformClick();
+                    Assert.Equal("Status : Ready", FormsTests.Field<Label>(form, "statusLb").Text);
+                    Assert.True(FormsTests.Field<Button>(form, "upgradeBt").Enabled);
+                    Assert.Equal(200, FormsTests.Field<int>(form, "progress"));
+                }
+                if (withAt45)
+                    AssertFlash(Path.Combine(dir, "AT45DB641E.bin"), 0x840000, 0x1234, at45);
+                AssertFlash(Path.Combine(dir, "MT25QL01G.bin"), 0x2000000, 0x20000, mt25);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(oldDirectory);
+                board.Kill();
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
