@@ -464,170 +464,177 @@ namespace WindowsFormsApplication1
             string comPort = USBSerialPortsCB.Text;
 
             Monitor monitor = new Monitor(comPort, 115200);     // Connect to Monitor (XMODEM/115200)
-            monitor.setNormalMode();
-            // A mismatch is only logged, and the upgrade continues.
-            if (monitor.readWord(0xFFFFF240) != 0x819A05A1) Console.WriteLine("R1290I not found!");
-
-            // Same mailbox layout as r1290Flash, but based at 0x00300000.
-            byte[] fileBuffer = File.ReadAllBytes("./init-applet.bin");
-            monitor.sendFile(fileBuffer, 0x00300000, fileBuffer.Length);
-            monitor.writeWord(0x00300004, 0);                   // Reset Init Status register
-            monitor.writeWord(0x0030000C, 1);                   // Command #1 : init BIG flash NVM SRAM
-            monitor.writeWord(0x00300010, 0);                   // 'initialized' flag reset
-            monitor.writeWord(0x00300014, 0);                   // 'tcmb' flag reset
-            monitor.writeWord(0x00300018, 0);                   // 'extram' flag reset
-            monitor.writeWord(0x0030001C, 0);                   // 'totalmem' reset
-            monitor.goAndWait(0x00300000);                      // Execute
-
-            // From here on the device is addressed at 460800, and the first applet's results are
-            // read at that rate.
-            monitor.Close();
-            monitor = new Monitor(comPort, 460800);
-            if (monitor.readWord(0x00300004) != 0xffffffff) Console.WriteLine("Error : Init Command not completed!");
-            if (monitor.readWord(0x00300008) != 0) Console.WriteLine("Error : Init Command  failed!");
-
-            fileBuffer = File.ReadAllBytes("./extram-init-applet.bin");
-            monitor.sendFile(fileBuffer, 0x00300000, fileBuffer.Length);
-            monitor.writeWord(0x00300004, 0x00000000);          // Reset Init Status register
-            monitor.writeWord(0x0030000C, 1);                   // Command #1 : init BIG flash NVM SRAM
-            monitor.writeWord(0x00300010, 0);                   // 'initialized' flag reset
-            monitor.writeWord(0x00300014, 0);                   // 'tcmb' flag reset
-            // Second pass with the 'extram' flag set.
-            monitor.writeWord(0x00300018, 1);                   // 'extram' flag
-            monitor.writeWord(0x0030001C, 32);                  // 'totalmem'
-            monitor.writeWord(0x00300020, 0);
-            monitor.go(0x00300000);
-
-            if (monitor.readWord(0x00300004) != 0xffffffff) Console.WriteLine("Error : Init Command not completed!");
-            if (monitor.readWord(0x00300008) != 0) Console.WriteLine("Error : Init Command  failed!");
-
-            r1290Flash r1290flash = new r1290Flash(monitor);
-
-            // Sized for the MT25QL01G after its init below, and replaced by a ramBufferSize array
-            // whenever a marker line switches chip.
-            byte[] buffer = new Byte[0];            // to prevent VS2008 error
-
-            uint flashOffset;
-            int i=0;
-            long tempProgress = 0;
-
-            // MT25QL01G is erased first, up to 33554432 bytes, in steps of whatever size
-            // bufferErase reports.
-            r1290flash.mt25ql01gInit();
-            buffer = new byte[r1290flash.ramBufferSize];
-            for (flashOffset = 0; flashOffset < 33554432; flashOffset += (uint)i)
+            try
             {
-                Application.DoEvents();
-                i=(int)r1290flash.bufferErase(flashOffset);
-                // Percent with carry: the whole part of i*100/33554432 is added and the remainder
-                // kept, so the erase sums to exactly 100. Steps of 65536 give 6553600 each, about
-                // one percent per 5.12 steps. i*100 is int, so it is exact for i up to 21474836.
-                tempProgress += (i * 100) % 33554432;
-                Interlocked.Add(ref progress, (int)((((i * 100) / 33554432) + (tempProgress / 33554432))));
-                tempProgress %= 33554432;
-                Console.WriteLine(progress);
-            }
-            long currProgress = 0;
-            flashOffset = 0;
-            i = 0;
-            using (StreamReader sr = File.OpenText(binaryFilePath))
-            {
-                string s = "";
-                char[] delimiters = new char[] { ' ' };
+                monitor.setNormalMode();
+                // A mismatch is only logged, and the upgrade continues.
+                if (monitor.readWord(0xFFFFF240) != 0x819A05A1) Console.WriteLine("R1290I not found!");
 
+                // Same mailbox layout as r1290Flash, but based at 0x00300000.
+                byte[] fileBuffer = File.ReadAllBytes("./init-applet.bin");
+                monitor.sendFile(fileBuffer, 0x00300000, fileBuffer.Length);
+                monitor.writeWord(0x00300004, 0);                   // Reset Init Status register
+                monitor.writeWord(0x0030000C, 1);                   // Command #1 : init BIG flash NVM SRAM
+                monitor.writeWord(0x00300010, 0);                   // 'initialized' flag reset
+                monitor.writeWord(0x00300014, 0);                   // 'tcmb' flag reset
+                monitor.writeWord(0x00300018, 0);                   // 'extram' flag reset
+                monitor.writeWord(0x0030001C, 0);                   // 'totalmem' reset
+                monitor.goAndWait(0x00300000);                      // Execute
 
-                // Marker lines "@ AT45DB641E <hex offset>" or "@ MT25QL01G <hex offset>" set the
-                // target. Other lines hold space-separated hex bytes.
-                while ((s = sr.ReadLine()) != null)
+                // From here on the device is addressed at 460800, and the first applet's results are
+                // read at that rate.
+                monitor.Close();
+                monitor = new Monitor(comPort, 460800);
+                if (monitor.readWord(0x00300004) != 0xffffffff) Console.WriteLine("Error : Init Command not completed!");
+                if (monitor.readWord(0x00300008) != 0) Console.WriteLine("Error : Init Command  failed!");
+
+                fileBuffer = File.ReadAllBytes("./extram-init-applet.bin");
+                monitor.sendFile(fileBuffer, 0x00300000, fileBuffer.Length);
+                monitor.writeWord(0x00300004, 0x00000000);          // Reset Init Status register
+                monitor.writeWord(0x0030000C, 1);                   // Command #1 : init BIG flash NVM SRAM
+                monitor.writeWord(0x00300010, 0);                   // 'initialized' flag reset
+                monitor.writeWord(0x00300014, 0);                   // 'tcmb' flag reset
+                // Second pass with the 'extram' flag set.
+                monitor.writeWord(0x00300018, 1);                   // 'extram' flag
+                monitor.writeWord(0x0030001C, 32);                  // 'totalmem'
+                monitor.writeWord(0x00300020, 0);
+                monitor.go(0x00300000);
+
+                if (monitor.readWord(0x00300004) != 0xffffffff) Console.WriteLine("Error : Init Command not completed!");
+                if (monitor.readWord(0x00300008) != 0) Console.WriteLine("Error : Init Command  failed!");
+
+                r1290Flash r1290flash = new r1290Flash(monitor);
+
+                // Sized for the MT25QL01G after its init below, and replaced by a ramBufferSize array
+                // whenever a marker line switches chip.
+                byte[] buffer = new Byte[0];            // to prevent VS2008 error
+
+                uint flashOffset;
+                int i=0;
+                long tempProgress = 0;
+
+                // MT25QL01G is erased first, up to 33554432 bytes, in steps of whatever size
+                // bufferErase reports.
+                r1290flash.mt25ql01gInit();
+                buffer = new byte[r1290flash.ramBufferSize];
+                for (flashOffset = 0; flashOffset < 33554432; flashOffset += (uint)i)
                 {
                     Application.DoEvents();
-                    if (s.StartsWith("@ AT45DB641E "))
-                    {
-                        // Save local buffer & start new
-                        if (i!=0)
-                        {
-                            r1290flash.write(flashOffset, buffer, i);
-                            flashOffset += (uint)i;
-                            // Same carry scheme as the erase, scaled by txtSize tokens.
-                            currProgress += ((i * 100) % txtSize);
-                            Interlocked.Add(ref progress, (int)((((i * 100) / txtSize) + (currProgress / txtSize))));
-                            currProgress %= txtSize;
-                            i = 0;
-                        }
-                        // Pending bytes are flushed above before init, since init replaces the
-                        // applet and the buffer belongs to the previous chip. The buffer is
-                        // reallocated only when the chip changes.
-                        if (r1290flash.at45db641e == false)
-                        {
-                            r1290flash.at45db641eInit();
-                            buffer = new byte[r1290flash.ramBufferSize];
-                        }
-                        // The offset is hex: "@ AT45DB641E 1000" sets 0x1000.
-                        flashOffset = Convert.ToUInt32(s.Substring("@ AT45DB641E ".Length), 16);
-                    }
-                    else if (s.StartsWith("@ MT25QL01G "))
-                    {
-                        
-                        // Save local buffer & start new
-                        if (i!=0)
-                        {
-                            r1290flash.write(flashOffset, buffer, i);
-                            flashOffset += (uint)i;
-                            currProgress += ((i * 100) % txtSize);
-                            Interlocked.Add(ref progress, (int)((((i * 100) / txtSize) + (currProgress / txtSize))));
-                            currProgress %=txtSize;
-                            i = 0;
-                        }
-                        if (r1290flash.mt25ql01g == false)
-                        {
-                            r1290flash.mt25ql01gInit();
-                            buffer = new byte[r1290flash.ramBufferSize];
-                        }
-                        flashOffset = Convert.ToUInt32(s.Substring("@ MT25QL01G ".Length), 16);
-                    }
-                    else
-                    {
-                        // A split count of 16 yields at most 16 tokens, which append at i.
-                        string[] stringarray = s.Split(delimiters, 16);
-                        for (int x = 0; x < stringarray.Length; x++)
-                        {
-                            buffer[i + x] = Convert.ToByte(stringarray[x], 16);
-                        }
-                        i += stringarray.Length;
-                        // Flushing once i passes ramBufferSize - 16 leaves room for one more full
-                        // line. With 262144, a chunk never exceeds 262144 bytes.
-                        if (i > (int)(r1290flash.ramBufferSize - 16))
-                        {
-                            r1290flash.write(flashOffset, buffer, i);
-                            flashOffset += (uint)i;
-                            currProgress += ((i * 100) % txtSize);
-                            Interlocked.Add(ref progress, (int)((((i * 100) / txtSize) + (currProgress / txtSize))));
-                            currProgress %= txtSize;
-                            i = 0;
-                        }
-                    }
+                    i=(int)r1290flash.bufferErase(flashOffset);
+                    // Percent with carry: the whole part of i*100/33554432 is added and the remainder
+                    // kept, so the erase sums to exactly 100. Steps of 65536 give 6553600 each, about
+                    // one percent per 5.12 steps. i*100 is int, so it is exact for i up to 21474836.
+                    tempProgress += (i * 100) % 33554432;
+                    Interlocked.Add(ref progress, (int)((((i * 100) / 33554432) + (tempProgress / 33554432))));
+                    tempProgress %= 33554432;
+                    Console.WriteLine(progress);
                 }
-
-                //flush buffer 
-                if (i != 0)
+                long currProgress = 0;
+                flashOffset = 0;
+                i = 0;
+                using (StreamReader sr = File.OpenText(binaryFilePath))
                 {
-                    // Writes the trailing bytes left after the last line.
-                    r1290flash.write(flashOffset, buffer, i);
-                    flashOffset += (uint)i;
-                    currProgress += ((i * 100) % txtSize);
-                    Interlocked.Add(ref progress, (int)((((i * 100) / txtSize) + (currProgress / txtSize))));
-                    currProgress = currProgress % txtSize;
-                    i = 0;
+                    string s = "";
+                    char[] delimiters = new char[] { ' ' };
+
+
+                    // Marker lines "@ AT45DB641E <hex offset>" or "@ MT25QL01G <hex offset>" set the
+                    // target. Other lines hold space-separated hex bytes.
+                    while ((s = sr.ReadLine()) != null)
+                    {
+                        Application.DoEvents();
+                        if (s.StartsWith("@ AT45DB641E "))
+                        {
+                            // Save local buffer & start new
+                            if (i!=0)
+                            {
+                                r1290flash.write(flashOffset, buffer, i);
+                                flashOffset += (uint)i;
+                                // Same carry scheme as the erase, scaled by txtSize tokens.
+                                currProgress += ((i * 100) % txtSize);
+                                Interlocked.Add(ref progress, (int)((((i * 100) / txtSize) + (currProgress / txtSize))));
+                                currProgress %= txtSize;
+                                i = 0;
+                            }
+                            // Pending bytes are flushed above before init, since init replaces the
+                            // applet and the buffer belongs to the previous chip. The buffer is
+                            // reallocated only when the chip changes.
+                            if (r1290flash.at45db641e == false)
+                            {
+                                r1290flash.at45db641eInit();
+                                buffer = new byte[r1290flash.ramBufferSize];
+                            }
+                            // The offset is hex: "@ AT45DB641E 1000" sets 0x1000.
+                            flashOffset = Convert.ToUInt32(s.Substring("@ AT45DB641E ".Length), 16);
+                        }
+                        else if (s.StartsWith("@ MT25QL01G "))
+                        {
+                        
+                            // Save local buffer & start new
+                            if (i!=0)
+                            {
+                                r1290flash.write(flashOffset, buffer, i);
+                                flashOffset += (uint)i;
+                                currProgress += ((i * 100) % txtSize);
+                                Interlocked.Add(ref progress, (int)((((i * 100) / txtSize) + (currProgress / txtSize))));
+                                currProgress %=txtSize;
+                                i = 0;
+                            }
+                            if (r1290flash.mt25ql01g == false)
+                            {
+                                r1290flash.mt25ql01gInit();
+                                buffer = new byte[r1290flash.ramBufferSize];
+                            }
+                            flashOffset = Convert.ToUInt32(s.Substring("@ MT25QL01G ".Length), 16);
+                        }
+                        else
+                        {
+                            // A split count of 16 yields at most 16 tokens, which append at i.
+                            string[] stringarray = s.Split(delimiters, 16);
+                            for (int x = 0; x < stringarray.Length; x++)
+                            {
+                                buffer[i + x] = Convert.ToByte(stringarray[x], 16);
+                            }
+                            i += stringarray.Length;
+                            // Flushing once i passes ramBufferSize - 16 leaves room for one more full
+                            // line. With 262144, a chunk never exceeds 262144 bytes.
+                            if (i > (int)(r1290flash.ramBufferSize - 16))
+                            {
+                                r1290flash.write(flashOffset, buffer, i);
+                                flashOffset += (uint)i;
+                                currProgress += ((i * 100) % txtSize);
+                                Interlocked.Add(ref progress, (int)((((i * 100) / txtSize) + (currProgress / txtSize))));
+                                currProgress %= txtSize;
+                                i = 0;
+                            }
+                        }
+                    }
+
+                    //flush buffer 
+                    if (i != 0)
+                    {
+                        // Writes the trailing bytes left after the last line.
+                        r1290flash.write(flashOffset, buffer, i);
+                        flashOffset += (uint)i;
+                        currProgress += ((i * 100) % txtSize);
+                        Interlocked.Add(ref progress, (int)((((i * 100) / txtSize) + (currProgress / txtSize))));
+                        currProgress = currProgress % txtSize;
+                        i = 0;
+                    }
                 }
+
+                statusLb.Text = "Status : Ready";
+                Application.DoEvents();
             }
+            finally
+            {
+                // Also runs when an exception, such as a read timeout or a missing applet file,
+                // ends the upgrade, so the port is closed and the button and timer are reset.
+                monitor.Close();
+                upgradeBt.Enabled = true;
 
-            monitor.Close();
-
-            statusLb.Text = "Status : Ready";
-            Application.DoEvents();
-            upgradeBt.Enabled = true;
-
-            progressTimer.Enabled = false;
+                progressTimer.Enabled = false;
+            }
         }
 
         private void progressTimer_Tick(object sender, EventArgs e)
