@@ -222,9 +222,11 @@ namespace WindowsFormsApplication1
                     while (true);
                 }
                 // After the last block, EOT (0x04) must also be ACKed. With length 0, only EOT is
-                // sent.
+                // sent. c still holds the last block's ACK, so it is cleared first: a timed-out read
+                // must not pass for the EOT's ACK.
                 b[0] = (byte)0x04;
                 port.Write(b, 0, 1);
+                c[0] = 0;
                 do
                 {
                     try
