@@ -111,7 +111,7 @@ namespace WindowsFormsApplication1
             this.USBSerialPortsCB.Name = "USBSerialPortsCB";
             this.USBSerialPortsCB.Size = new System.Drawing.Size(121, 21);
             this.USBSerialPortsCB.TabIndex = 9;
-            this.USBSerialPortsCB.DropDown += new System.EventHandler(this.comboBox1_SelectedIndexChanged);
+            this.USBSerialPortsCB.DropDown += new System.EventHandler(this.USBSerialPortsCB_DropDown);
             // 
             // label2
             // 

@@ -664,7 +664,7 @@ namespace WindowsFormsApplication1
         /// Wired to the DropDown event, so the list is rebuilt each time it opens. "NONE" sits at
         /// index 0, so the first real port is picked when one exists.
         /// </summary>
-        private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
+        private void USBSerialPortsCB_DropDown(object sender, EventArgs e)
         {
             string[] myPortList = SerialPort.GetPortNames();
             USBSerialPortsCB.Items.Clear();
