@@ -146,7 +146,6 @@ namespace WindowsFormsApplication1
             public void sendFile(Byte[] buffer, uint address, int length)
             {
                 string cmd;
-                int x;
                 int l = 0;
                 Byte[] c = new Byte[1];
                 cmd = "S" + address.ToString("X8") + "," + length.ToString("X8") + "#";
@@ -163,7 +162,7 @@ namespace WindowsFormsApplication1
                 {
                     try
                     {
-                        x = port.Read(c, 0, 1);
+                        port.Read(c, 0, 1);
                         l = 0;
                     }
                     catch
@@ -173,25 +172,25 @@ namespace WindowsFormsApplication1
                             throw;
                     }
                 }
-                while (c[0] != (byte)'C');
+                while (c[0] != 'C');
 
-                int remaining = (int)0;
-                Byte blocknr = (Byte)0;
+                int remaining = 0;
+                Byte blocknr = 0;
                 // 133-byte frame: SOH, block number, its complement, 128 data bytes, then a 16-bit
                 // CRC.
                 byte[] b = new byte[128 + 5];
                 Byte[] crc = new Byte[2];
-                while (remaining < (int)length)
+                while (remaining < length)
                 {
                     // Block numbers start at 1, and the byte wraps from 255 to 0.
                     blocknr++;
-                    b[0] = (byte)0x01;
+                    b[0] = 0x01;
                     b[1] = blocknr;
                     b[2] = (byte)~blocknr;
                     // The last block is zero-padded. Length 300 sends 3 blocks, the third holding
                     // 44 data bytes and 84 zeros.
                     for (int i = 0; i < 128; i++)
-                        if (remaining + i < (int)length) b[3 + i] = buffer[remaining + i]; else b[3 + i] = 0;
+                        if (remaining + i < length) b[3 + i] = buffer[remaining + i]; else b[3 + i] = 0;
                     // On a little-endian host crc[0] is the low byte, so the CRC goes out high
                     // byte first at index 131 and low byte at 132.
                     crc = BitConverter.GetBytes(crc16(b, 3, 128));
@@ -206,7 +205,7 @@ namespace WindowsFormsApplication1
                             port.Write(b, 0, b.Length);
                             port.Read(c, 0, 1);
                             l = 0;
-                            if (c[0] == (byte)0x06)
+                            if (c[0] == 0x06)
                             {
                                 remaining += 128;
                                 break;
@@ -224,7 +223,7 @@ namespace WindowsFormsApplication1
                 // After the last block, EOT (0x04) must also be ACKed. With length 0, only EOT is
                 // sent. c still holds the last block's ACK, so it is cleared first: a timed-out read
                 // must not pass for the EOT's ACK.
-                b[0] = (byte)0x04;
+                b[0] = 0x04;
                 port.Write(b, 0, 1);
                 c[0] = 0;
                 do
@@ -241,7 +240,7 @@ namespace WindowsFormsApplication1
                             throw;
                     }
                 }
-                while (c[0] != (byte)0x06);
+                while (c[0] != 0x06);
             }
             /// <summary>
             /// Starts code at address and blocks until the ACK (0x06) that follows its return, so
@@ -274,7 +273,7 @@ namespace WindowsFormsApplication1
                             throw;
                     }
                 }
-                while (c[0] != (byte)0x06);
+                while (c[0] != 0x06);
             }
             /// <summary>
             /// Reads no reply, because the caller reopens the port at another baud rate right
@@ -370,7 +369,7 @@ namespace WindowsFormsApplication1
                 if (monitor.readWord(536870920) != 0x00000000) System.Console.WriteLine("Error : Init Command  failed!");
                 // 0x02000000 (33554432) matches the erase range in upgradeBt_Click; 0x40000 is
                 // 262144 bytes.
-                if (monitor.readWord(536870924) != 0x02000000) System.Console.WriteLine("Error : Init Command  failed!");;
+                if (monitor.readWord(536870924) != 0x02000000) System.Console.WriteLine("Error : Init Command  failed!");
                 _ramBufferOffset = monitor.readWord(536870928);
                 if (_ramBufferOffset != 0x20008A74) System.Console.WriteLine("Error : Init Command  failed!");
                 _ramBufferSize = (int)monitor.readWord(536870932);
@@ -600,7 +599,7 @@ namespace WindowsFormsApplication1
                             i += stringarray.Length;
                             // Flushing once i passes ramBufferSize - 16 leaves room for one more full
                             // line. With 262144, a chunk never exceeds 262144 bytes.
-                            if (i > (int)(r1290flash.ramBufferSize - 16))
+                            if (i > r1290flash.ramBufferSize - 16)
                             {
                                 r1290flash.write(flashOffset, buffer, i);
                                 flashOffset += (uint)i;
