@@ -61,14 +61,14 @@ namespace WindowsFormsApplication1
             /// </summary>
             public void setNormalMode()
             {
-                string fs;
+                string cmd;
                 int c = 0;
                 int l = 0;
                 Byte[] line = new byte[2];
-                fs = "N#";
+                cmd = "N#";
                 try
                 {
-                    port.Write(fs);
+                    port.Write(cmd);
                 }
                 catch
                 {
