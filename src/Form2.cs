@@ -508,7 +508,7 @@ namespace WindowsFormsApplication1
 
                 // Sized for the MT25QL01G after its init below, and replaced by a ramBufferSize array
                 // whenever a marker line switches chip.
-                byte[] buffer = new Byte[0];            // to prevent VS2008 error
+                byte[] buffer;
 
                 uint flashOffset;
                 int i=0;
